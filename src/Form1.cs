@@ -192,7 +192,7 @@ namespace meFW
                 reg_current = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true);
                 foreach (string name in reg_current.GetSubKeyNames())
                 {
-                    if (name == "MeFwUpdate")
+                    if (string.Equals(name, "MeFwUpdate", StringComparison.OrdinalIgnoreCase))
                     {
                         result = true;
                         break;
@@ -225,7 +225,7 @@ namespace meFW
 
             foreach (string names in reg1.OpenSubKey(target_key, true).GetSubKeyNames())
             {
-                if (names == Service_name)
+                if (string.Equals(names, Service_name, StringComparison.OrdinalIgnoreCase))
                 {
                     service_ck = true;
                     service_key = service_key.OpenSubKey(target_key + "\\" + names, true);
@@ -587,7 +587,7 @@ namespace meFW
 
                     foreach (string names in reg_empty.GetSubKeyNames())
                     {
-                        if (names == "MeFwUpdate")
+                        if (string.Equals(names, "MeFwUpdate", StringComparison.OrdinalIgnoreCase))
                         {
                             reg_empty.DeleteSubKey("MeFwUpdate");
                             break;
