@@ -8,6 +8,21 @@ namespace Tests
     public class JobTests
     {
         [Fact]
+        public void Job1_OtherMakerIsToldAndTheProcessExitsWithoutWindow()
+        {
+            using (new Machine(maker: "OTHER"))
+            {
+                string message;
+                using (var app = Machine.Run(out message))
+                {
+                    Assert.NotEqual("", message);
+                    Machine.Command("xdotool", "key --window " + message + " Return");
+                    Assert.True(app.WaitForExit(10000));
+                }
+            }
+        }
+
+        [Fact]
         public void Job2_NorranoOpensTheNoticeWindow()
         {
             using (var machine = new Machine())
@@ -23,6 +38,35 @@ namespace Tests
         }
 
         [Fact]
+        public void Job3_UpgradeUnagreedRemindsAndRunsNothing()
+        {
+            using (var machine = new Machine())
+            {
+                machine.Start();
+                machine.AnswerMessages();
+                machine.Control<Button>("btn_go").PerformClick();
+                Assert.Equal(1, machine.Messages);
+                Assert.Equal("", machine.Log);
+                Assert.True(machine.Control<Button>("btn_go").Enabled && machine.Control<Button>("btn_exit").Enabled && machine.Control<CheckBox>("checkBox1").Enabled);
+            }
+        }
+
+        [Fact]
+        public void Job4_ExitEndsTheProcess()
+        {
+            using (new Machine())
+            {
+                string window;
+                using (var app = Machine.Run(out window))
+                {
+                    // Focus starts on Upgrade; two tabs reach Exit.
+                    Machine.Command("xdotool", "key --window " + window + " Tab Tab space");
+                    Assert.True(app.WaitForExit(10000));
+                }
+            }
+        }
+
+        [Fact]
         public void Job5_NothingToUpdateFlashesAtOnce()
         {
             using (var machine = new Machine(service: "1,55,66,0", driver: "11.7.0.1040"))
@@ -30,6 +74,49 @@ namespace Tests
                 machine.Start();
                 machine.Upgrade();
                 Assert.Equal("FWUpdLcl64.exe -f " + machine.Bin + " -FORCERESET -allowsv\n", machine.WaitFor("FWUpdLcl64"));
+            }
+        }
+
+        [Fact]
+        public void Job6_ListedModelIsToldToPowerCycleThenFlashesAndShutsDown()
+        {
+            using (var machine = new Machine(model: "P15FV5", service: "1,55,66,0", driver: "11.7.0.1040"))
+            {
+                machine.Start();
+                machine.AnswerMessages();
+                machine.Upgrade();
+                Assert.Equal("FWUpdLcl64.exe -f " + machine.Bin + "\nshutdown -s -t 2\n", machine.WaitFor("shutdown"));
+                Assert.Equal(1, machine.Messages);
+            }
+        }
+
+        [Theory]
+        [InlineData("Smart Update", Machine.SmartUpdate)]
+        [InlineData("Drivers Update", Machine.DriversUpdate)]
+        [InlineData(null, null)]
+        public void Job7_InstallerThenRestartThenCloseWritesTheMarker(string folder, string key)
+        {
+            using (var machine = new Machine())
+            {
+                if (folder != null)
+                {
+                    machine.Folder(folder, "mefw_update.exe");
+                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + key, "return", "0");
+                }
+                machine.Start();
+                machine.Upgrade();
+                Assert.Equal("SetupME.exe \nshutdown -r -t 2\n", machine.WaitFor("shutdown"));
+                machine.Form.Close();
+                if (key != null)
+                {
+                    Assert.Equal("1", Machine.Value(key, "return"));
+                    Assert.EndsWith(@"\temp/mefw_update.exe", Machine.Value(key, "return_path"));
+                }
+                else
+                {
+                    Assert.True(Machine.MarkerSet);
+                    Assert.NotNull(Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "MeFwUpdate", null));
+                }
             }
         }
 
