@@ -223,7 +223,8 @@ namespace meFW
             Microsoft.Win32.RegistryKey reg1 = Microsoft.Win32.Registry.LocalMachine;
             Microsoft.Win32.RegistryKey service_key = Microsoft.Win32.Registry.LocalMachine;
 
-            foreach (string names in reg1.OpenSubKey(target_key, true).GetSubKeyNames())
+            reg1 = reg1.OpenSubKey(target_key, true);
+            foreach (string names in reg1.GetSubKeyNames())
             {
                 if (string.Equals(names, Service_name, StringComparison.OrdinalIgnoreCase))
                 {
@@ -235,6 +236,8 @@ namespace meFW
                     break;
                 }
             }
+            reg1.Close();
+            service_key.Close();
             service_exist = service_ck;
             ver = result;
         }
@@ -553,7 +556,8 @@ namespace meFW
             {
                 // Creates RunOnce when absent so the later open of it for "empty" does not return
                 // null.
-                Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion", true).CreateSubKey("RunOnce");
+                reg_current = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion", true);
+                reg_current.CreateSubKey("RunOnce").Close();
             }
 
             if (input == "1")
@@ -597,6 +601,7 @@ namespace meFW
                 }
             }
             reg.Close();
+            reg_current?.Close();
         }
     }
 }
