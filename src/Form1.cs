@@ -423,15 +423,14 @@ namespace meFW
             {
                 // MessageBox blocks, so the flash starts only after the user dismisses it.
                 MessageBox.Show("Please do following step after system shutdown.\n(1) Unplug AC.\n(2) Plug AC.\n(3) Switch on the Power.", "ME Firmware upgrade");
-                Process tmp = new Process();
                 // binpath is quoted because the startup folder may contain spaces.
-                tmp = Process.Start(tool, "-f \"" + binpath + "\"");
+                Process tmp = Process.Start(tool, "-f \"" + binpath + "\"");
                 tmp.WaitForExit();
                 Process.Start("shutdown", "-s -t 2");
             }
             else if (msgShow == false)
             {
-                Process tmp = Process.Start(tool, "-f \"" + binpath + "\" -FORCERESET -allowsv");
+                Process.Start(tool, "-f \"" + binpath + "\" -FORCERESET -allowsv");
             }
         }
 
