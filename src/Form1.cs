@@ -86,15 +86,15 @@ namespace meFW
         string manuf()
         {
             string result = null;
-            string result2 = null;
+            string model = null;
             ManagementObjectSearcher mos = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_computersystem");
             foreach (ManagementObject os in mos.Get())
             {
                 result = os["Manufacturer"].ToString();
-                result2 = os["Model"].ToString();
+                model = os["Model"].ToString();
             }
-            if (result2 == "P15FV5" || result2 == "P15FR5" || result2 == "P15FV7" || result2 == "P15FR7" || result2 == "P16G" || result2 == "P17FV5" || result2 == "P17FR5"
-                || result2 == "P17FV7" || result2 == "Q25NV5" || result2 == "Sabre 15" || result2 == "Sabre 17" || result2 == "SabrePro 15" || result2 == "P45W" || result2 == "P47W")
+            if (model == "P15FV5" || model == "P15FR5" || model == "P15FV7" || model == "P15FR7" || model == "P16G" || model == "P17FV5" || model == "P17FR5"
+                || model == "P17FV7" || model == "Q25NV5" || model == "Sabre 15" || model == "Sabre 17" || model == "SabrePro 15" || model == "P45W" || model == "P47W")
             {
                 msgShow = true;
             }
@@ -294,8 +294,8 @@ namespace meFW
             {
                 if (os["Name"] != null)
                 {
-                    string tmp = os["Name"].ToString().Trim();
-                    if (tmp == "Intel(R) Management Engine Interface")
+                    string name = os["Name"].ToString().Trim();
+                    if (name == "Intel(R) Management Engine Interface")
                     {
                         driver_u = false;
                         medriver();
@@ -329,7 +329,7 @@ namespace meFW
         /// </summary>
         void medriver()
         {
-            string ServiceName = "Intel(R) Management Engine Interface";
+            string DriverName = "Intel(R) Management Engine Interface";
             string pathname = null;
             string description = null;
             string ver = null;
@@ -341,7 +341,7 @@ namespace meFW
                 if (os["Description"] != null)
                 {
                     description = os["Description"].ToString().Trim();   // " Intel(R) Management Engine Interface"
-                    if (description.Contains(ServiceName.Substring(0, 11)))
+                    if (description.Contains(DriverName.Substring(0, 11)))
                     {
                         pathname = os["PathName"].ToString();
                         break;
@@ -424,8 +424,8 @@ namespace meFW
                 // MessageBox blocks, so the flash starts only after the user dismisses it.
                 MessageBox.Show("Please do following step after system shutdown.\n(1) Unplug AC.\n(2) Plug AC.\n(3) Switch on the Power.", "ME Firmware upgrade");
                 // binpath is quoted because the startup folder may contain spaces.
-                Process tmp = Process.Start(tool, "-f \"" + binpath + "\"");
-                tmp.WaitForExit();
+                Process tool_process = Process.Start(tool, "-f \"" + binpath + "\"");
+                tool_process.WaitForExit();
                 Process.Start("shutdown", "-s -t 2");
             }
             else if (msgShow == false)
