@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The rules the jobs rest on: brand_chk, the compares in status() and medriver(), the choice.</summary>
+    /// <summary>The rules Upgrade and the resume rest on: brand_chk, the compares in status() and medriver(), the choice.</summary>
     public class RuleTests
     {
         /// <summary>Every store holds a marker; the resume clears the one of the brand that brand_chk finds.</summary>

@@ -4,11 +4,11 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>One test a job of ../shared/JOBS.md.</summary>
-    public class JobTests
+    /// <summary>What the program does, from the start to the resume after the restart: one test each.</summary>
+    public class ProgramTests
     {
         [Fact]
-        public void Job1_OtherMakerIsToldAndTheProcessExitsWithoutWindow()
+        public void OtherMakerIsToldAndTheProcessExitsWithoutWindow()
         {
             using (new Machine(maker: "OTHER"))
             {
@@ -23,7 +23,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job2_NorranoOpensTheNoticeWindow()
+        public void NorranoOpensTheNoticeWindow()
         {
             using (var machine = new Machine())
             {
@@ -38,7 +38,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job3_UpgradeUnagreedRemindsAndRunsNothing()
+        public void UpgradeUnagreedRemindsAndRunsNothing()
         {
             using (var machine = new Machine())
             {
@@ -52,7 +52,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job4_ExitEndsTheProcess()
+        public void ExitEndsTheProcess()
         {
             using (new Machine())
             {
@@ -67,7 +67,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job5_NothingToUpdateFlashesAtOnce()
+        public void NothingToUpdateFlashesAtOnce()
         {
             using (var machine = new Machine(service: "1,55,66,0", driver: "11.7.0.1040"))
             {
@@ -78,7 +78,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job6_ListedModelIsToldToPowerCycleThenFlashesAndShutsDown()
+        public void ListedModelIsToldToPowerCycleThenFlashesAndShutsDown()
         {
             using (var machine = new Machine(model: "P15FV5", service: "1,55,66,0", driver: "11.7.0.1040"))
             {
@@ -94,7 +94,7 @@ namespace Tests
         [InlineData("Smart Update", Machine.SmartUpdate)]
         [InlineData("Drivers Update", Machine.DriversUpdate)]
         [InlineData(null, null)]
-        public void Job7_InstallerThenRestartThenCloseWritesTheMarker(string folder, string key)
+        public void InstallerThenRestartThenCloseWritesTheMarker(string folder, string key)
         {
             using (var machine = new Machine())
             {
@@ -121,7 +121,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job8_MarkerResumesLockedAndFlashes()
+        public void MarkerResumesLockedAndFlashes()
         {
             using (var machine = new Machine())
             {
@@ -135,7 +135,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job9_OtherCloseClearsTheMarker()
+        public void OtherCloseClearsTheMarker()
         {
             using (var machine = new Machine())
             {
